@@ -245,7 +245,7 @@ namespace ToolbarManager
 
         protected override void OnPreRender(EventArgs e)
         {
-            foreach (Control control in Controls)
+            foreach (Control control in Page.Controls)
             {
                 ExamineControls(control);
             }
@@ -259,6 +259,7 @@ namespace ToolbarManager
         {
             foreach (Control control in parentControl.Controls)
             {
+                ExamineControls(control);
                 if (control.ToString().ToUpper() == MENU_CONTROL_NEW.ToUpper())
                 {
                     NewMenu newMenu = (Microsoft.SharePoint.WebControls.NewMenu)control;
