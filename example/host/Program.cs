@@ -83,7 +83,8 @@ namespace SharePointHost
         private static void Feature(SPFarm farm, string[] part, List<XElement> receivers, TextWriter output)
         {
             bool activate = part[0] == "activate";
-            XElement feature = XElement.Load(part[1]);
+            string path = Path.GetFullPath(part[1]);
+            XElement feature = XElement.Load(path);
             string scope = (string)feature.Attribute("Scope");
             SPWebApplicationCollection applications = farm.Services.GetValue<SPWebService>().WebApplications;
             SPWebApplication application = part.Length > 2 ? applications.First(a => a.Name == part[2]) : applications[0];
@@ -95,7 +96,7 @@ namespace SharePointHost
                 .Select(p => new SPFeatureProperty((string)p.Attribute("Key"), (string)p.Attribute("Value"))));
             foreach (XElement manifest in feature.Descendants(Sp + "ElementManifest"))
             {
-                string location = Path.Combine(Path.GetDirectoryName(part[1]), (string)manifest.Attribute("Location"));
+                string location = Path.Combine(Path.GetDirectoryName(path), (string)manifest.Attribute("Location"));
                 foreach (XElement receiver in XElement.Load(location).Descendants(Sp + "Receiver"))
                 {
                     receivers.RemoveAll(r => XNode.DeepEquals(r, receiver));

@@ -32,10 +32,11 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>Reads the farm file (web applications, content databases, sites) and makes it the local farm.</summary>
         public static SPFarm Load(string path)
         {
+            path = Path.GetFullPath(path);
             XElement root = XElement.Load(path);
             SPFarm farm = new SPFarm();
             farm.MailFrom = (string)root.Attribute("MailFrom");
-            farm.MailPickupDirectory = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), (string)root.Attribute("MailPickupDirectory"));
+            farm.MailPickupDirectory = Path.Combine(Path.GetDirectoryName(path), (string)root.Attribute("MailPickupDirectory"));
             farm.AdministrationService = new SPWebService(farm);
             farm.AdministrationInstance = new SPWebServiceInstance();
             farm.AdministrationInstance.Status = (SPObjectStatus)Enum.Parse(typeof(SPObjectStatus), (string)root.Attribute("AdministrationStatus"));
