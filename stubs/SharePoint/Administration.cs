@@ -11,7 +11,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public enum SPObjectStatus { Online, Disabled, Offline }
+    public enum SPObjectStatus { Online, Offline }
 
     public class SPFarm
     {

@@ -115,7 +115,7 @@ namespace Microsoft.SharePoint
         public SPWeb Web { get { return Site.RootWeb; } }
     }
 
-    public class SPSite : IDisposable
+    public class SPSite
     {
         internal SPSite(SPWebApplication application, XElement site)
         {
@@ -152,10 +152,6 @@ namespace Microsoft.SharePoint
         {
             return RootWeb.ID == id ? RootWeb : throw new SPException("Web " + id + " not found.");
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class SPWeb : IDisposable
@@ -173,7 +169,7 @@ namespace Microsoft.SharePoint
             }
             foreach (XElement group in web.Elements("Group"))
             {
-                SPGroup spGroup = new SPGroup { Name = (string)group.Attribute("Name") };
+                SPGroup spGroup = new SPGroup();
                 spGroup.Users.AddRange(group.Elements("Member").Select(m => SiteUsers.GetByID((int)m.Attribute("Id"))));
                 Groups.Add(spGroup);
             }
@@ -372,7 +368,6 @@ namespace Microsoft.SharePoint
 
     public class SPGroup
     {
-        public string Name { get; internal set; }
         public SPUserCollection Users { get; } = new SPUserCollection();
     }
 
