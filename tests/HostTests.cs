@@ -94,11 +94,13 @@ public class HostTests
     [Fact]
     public void J12_AssignedUsersGetAnAlertOrAMail()
     {
-        string[] steps = Host("activate:" + Alert, "add-item:Tasks:Plan:1;#Alice;#2;#Bob", "update-item:Tasks:3:1;#Alice;#2;#Bob",
+        string[] steps = Host("activate:" + Alert, "add-item:Tasks:Plan:1;#Alice;#2;#Bob;#3;#Carol", "update-item:Tasks:3:1;#Alice;#2;#Bob",
             "add-item:Tasks:Ghost:9;#Nobody;#2;#Bob");
         Assert.Contains("Alice: 1 alert(s); List alert on Tasks (All, Immediate)", steps[1]);
         Assert.Contains("Bob: 0 alert(s)", steps[1]);
         Assert.Contains("To: bob@localhost | Subject: Task Assignment", steps[1]);
+        Assert.Contains("Carol: 1 alert(s)", steps[1]); // her own permission, in no group: an alert and no mail
+        Assert.DoesNotContain("carol@localhost", steps[1]);
         Assert.Contains("Alice: 1 alert(s);", steps[2]);
         Assert.Contains("To: bob@localhost", steps[3]);
         string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(Top, "example/mail")).OrderBy(File.GetLastWriteTimeUtc).Last());

@@ -35,6 +35,7 @@ namespace AnonymousAudience
                     CreateModification(entry.Name, entry.XPath, entry.Value)
                 );
             }
+            webApp.Update();
             SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
 
@@ -51,6 +52,7 @@ namespace AnonymousAudience
                     CreateModification(entry.Name, entry.XPath, entry.Value)
                 );
             }
+            webApp.Update();
             SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
 

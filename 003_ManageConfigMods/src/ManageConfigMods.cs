@@ -114,7 +114,7 @@ namespace ManageConfigMods
                     catch { dr["Type"] = "Error!"; }
                     try { dr["Path"] = config.Path; }
                     catch { dr["Path"] = "Error!"; }
-                    try { dr["Value"] = config.Value; }
+                    try { dr["Value"] = HttpUtility.UrlEncode(config.Value); }
                     catch { dr["Value"] = "Error!"; }
                     try { dr["Owner"] = config.Owner; }
                     catch { dr["Owner"] = "Error!"; }
@@ -124,6 +124,7 @@ namespace ManageConfigMods
                     table.Rows.Add(dr);
 
                 }
+                grdMods.Columns.Clear();
                 HyperLinkField field1 = new HyperLinkField();
                 field1.DataTextField = "Name";
                 field1.DataNavigateUrlFormatString = "DisplayConfigMod.aspx?WebApp={0}&Name={1}&Type={2}&Path={3}&Value={4}&Owner={5}&Sequence={6}";

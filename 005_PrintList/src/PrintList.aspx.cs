@@ -41,30 +41,26 @@ namespace PrintList
                     {
                         if (!(this.Page.IsPostBack))
                         {
-                            using (SPWeb oWebsite = SPControl.GetContextWeb(Context))
+                            SPWeb oWebsite = SPControl.GetContextWeb(Context);
+                            SPList oList = oWebsite.Lists[new Guid(strListId)];
+
+                            this.LiteralPageTitle.Text = "Print " + System.Web.HttpUtility.HtmlEncode(oList.Title);
+
+                            this.ViewList.Items.Add("Select a View...");
+
+                            foreach (SPView oView in oList.Views)
                             {
-                                SPList oList = oWebsite.Lists[new Guid(strListId)];
-
-                                this.LiteralPageTitle.Text = "Print " + System.Web.HttpUtility.HtmlEncode(oList.Title);
-
-                                this.ViewList.Items.Add("Select a View...");
-
-                                foreach (SPView oView in oList.Views)
-                                {
-                                    this.ViewList.Items.Add(oView.Title);
-                                }
+                                this.ViewList.Items.Add(oView.Title);
                             }
                         }
                         else
                         {
-                            using (SPWeb oWebsite = SPControl.GetContextWeb(Context))
-                            {
-                                SPList oList = oWebsite.Lists[new Guid(strListId)];
-                                SPQuery oQuery = new SPQuery(oList.Views[ViewList.Text]);
+                            SPWeb oWebsite = SPControl.GetContextWeb(Context);
+                            SPList oList = oWebsite.Lists[new Guid(strListId)];
+                            SPQuery oQuery = new SPQuery(oList.Views[ViewList.Text]);
 
-                                sbResult.Append(oList.RenderAsHtml(oQuery));
-                                sbResult.Append(@"<script type=""text/javascript"" language=""javascript"">window.print();</script>");
-                            }
+                            sbResult.Append(oList.RenderAsHtml(oQuery));
+                            sbResult.Append(@"<script type=""text/javascript"" language=""javascript"">window.print();</script>");
                         }
                     }
                     catch (Exception ex)

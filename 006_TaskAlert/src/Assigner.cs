@@ -21,11 +21,13 @@ namespace TaskAlert
         /// </summary>
         public override void ItemAdded(SPItemEventProperties properties)
         {
-            SPWeb Site = properties.OpenWeb();
-            SPList List = Site.Lists[properties.ListId];
-            SPListItem Item = properties.ListItem;
-            string UserValue = properties.AfterProperties["AssignedTo"].ToString();
-            AssignAlert(Site, List, Item, UserValue);
+            using (SPWeb Site = properties.OpenWeb())
+            {
+                SPList List = Site.Lists[properties.ListId];
+                SPListItem Item = properties.ListItem;
+                string UserValue = Convert.ToString(properties.AfterProperties["AssignedTo"]);
+                AssignAlert(Site, List, Item, UserValue);
+            }
         }
 
         /// <summary>
@@ -33,11 +35,13 @@ namespace TaskAlert
         /// </summary>
         public override void ItemUpdated(SPItemEventProperties properties)
         {
-            SPWeb Site = properties.OpenWeb();
-            SPList List = Site.Lists[properties.ListId];       
-            SPListItem Item = properties.ListItem;
-            string UserValue = properties.AfterProperties["AssignedTo"].ToString();
-            AssignAlert(Site, List, Item, UserValue);
+            using (SPWeb Site = properties.OpenWeb())
+            {
+                SPList List = Site.Lists[properties.ListId];       
+                SPListItem Item = properties.ListItem;
+                string UserValue = Convert.ToString(properties.AfterProperties["AssignedTo"]);
+                AssignAlert(Site, List, Item, UserValue);
+            }
         }
 
         /// <summary>
@@ -132,7 +136,7 @@ namespace TaskAlert
                             if (!alertsAlreadyCreated)
                             {
                                 // need to check if the current user has permissions to access the site
-                                bool userHasAccess = false;
+                                bool userHasAccess = currentSite.DoesUserHavePermissions(newSpUser.LoginName, SPBasePermissions.ViewListItems);
 
                                 foreach (SPGroup grp in currentSite.Groups)
                                 {
@@ -151,6 +155,7 @@ namespace TaskAlert
                                     // define the alert template type
                                     SPAlertTemplate newAlertTemplate = new SPAlertTemplate();
                                     newAlertTemplate.Name = "SPAlertTemplateType.Tasks";
+                                    newUser.AlertTemplate = newAlertTemplate;
 
                                     // list or item alert?
                                     if (alertTarget == "List")
@@ -256,6 +261,11 @@ namespace TaskAlert
                 {
                     if (debugMode == "true")
                         logMessage(ex.Message, EventLogEntryType.Error);
+                }
+                finally
+                {
+                    currentSite.Dispose();
+                    currentSiteCollection.Dispose();
                 }
             });
         }

@@ -245,6 +245,7 @@ namespace ToolbarManager
 
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             foreach (Control control in Page.Controls)
             {
                 ExamineControls(control);

@@ -158,7 +158,10 @@ namespace SharePointHost
             foreach (XElement registration in receivers.Where(r => (int)r.Parent.Attribute("ListTemplateId") == list.BaseTemplate && (string)r.Element(Sp + "Type") == type))
             {
                 SPItemEventProperties properties = new SPItemEventProperties(web, list, item);
-                properties.AfterProperties["AssignedTo"] = part[3];
+                if (part[3].Length > 0)
+                {
+                    properties.AfterProperties["AssignedTo"] = part[3]; // a field left empty is not in the event
+                }
                 SPItemEventReceiver receiver = (SPItemEventReceiver)Create((string)registration.Element(Sp + "Assembly"), (string)registration.Element(Sp + "Class"));
                 if (added)
                 {

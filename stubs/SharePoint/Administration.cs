@@ -115,6 +115,7 @@ namespace Microsoft.SharePoint.Administration
     public class SPWebApplication
     {
         private readonly string baseConfig;
+        private List<SPWebConfigModification> savedModifications = new List<SPWebConfigModification>();
 
         internal SPWebApplication(SPWebService service, XElement application)
         {
@@ -143,19 +144,20 @@ namespace Microsoft.SharePoint.Administration
         public SPContentDatabaseCollection ContentDatabases { get; } = new SPContentDatabaseCollection();
         public List<SPSite> Sites { get; } = new List<SPSite>();
 
-        /// <summary>The web.config as the modifications were last applied to it.</summary>
+        /// <summary>The web.config as the saved modifications were last applied to it.</summary>
         public XmlDocument WebConfig { get; private set; }
 
+        /// <summary>Saves the web application: its web.config modifications as they are now are what is applied.</summary>
         public void Update()
         {
-            // In memory: changes stand as soon as they are made.
+            savedModifications = WebConfigModifications.ToList();
         }
 
         internal void ApplyWebConfigModifications()
         {
             XmlDocument config = new XmlDocument();
             config.LoadXml(baseConfig);
-            foreach (SPWebConfigModification modification in WebConfigModifications.OrderBy(m => m.Sequence))
+            foreach (SPWebConfigModification modification in savedModifications.OrderBy(m => m.Sequence))
             {
                 XmlElement parent = config.SelectSingleNode(modification.Path) as XmlElement;
                 if (parent == null)

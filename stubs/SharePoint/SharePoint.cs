@@ -115,7 +115,7 @@ namespace Microsoft.SharePoint
         public SPWeb Web { get { return Site.RootWeb; } }
     }
 
-    public class SPSite
+    public class SPSite : IDisposable
     {
         internal SPSite(SPWebApplication application, XElement site)
         {
@@ -152,6 +152,10 @@ namespace Microsoft.SharePoint
         {
             return RootWeb.ID == id ? RootWeb : throw new SPException("Web " + id + " not found.");
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class SPWeb : IDisposable
@@ -169,7 +173,7 @@ namespace Microsoft.SharePoint
             }
             foreach (XElement group in web.Elements("Group"))
             {
-                SPGroup spGroup = new SPGroup();
+                SPGroup spGroup = new SPGroup { Permissions = SPUser.ReadPermissions(group) };
                 spGroup.Users.AddRange(group.Elements("Member").Select(m => SiteUsers.GetByID((int)m.Attribute("Id"))));
                 Groups.Add(spGroup);
             }
@@ -191,6 +195,15 @@ namespace Microsoft.SharePoint
         public SPListCollection Lists { get; } = new SPListCollection();
         public SPUserCollection SiteUsers { get; } = new SPUserCollection();
         public List<SPGroup> Groups { get; } = new List<SPGroup>();
+
+        /// <summary>Whether the user holds all of the mask here: given to the user directly or to a group of the web.</summary>
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            SPBasePermissions held = SiteUsers.Where(u => u.LoginName == login).Select(u => u.Permissions)
+                .Concat(Groups.Where(g => g.Users.Any(u => u.LoginName == login)).Select(g => g.Permissions))
+                .Aggregate(SPBasePermissions.EmptyMask, (all, one) => all | one);
+            return (held & permissionMask) == permissionMask;
+        }
 
         public void ApplyTheme(string name)
         {
@@ -348,7 +361,14 @@ namespace Microsoft.SharePoint
             LoginName = (string)user.Attribute("LoginName");
             Name = (string)user.Attribute("Name");
             Email = (string)user.Attribute("Email");
+            Permissions = ReadPermissions(user);
             Alerts = new SPAlertCollection(this);
+        }
+
+        /// <summary>The permissions that the farm file gives a user or a group on its web.</summary>
+        internal static SPBasePermissions ReadPermissions(XElement principal)
+        {
+            return (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), (string)principal.Attribute("Permissions") ?? "EmptyMask");
         }
 
         public int ID { get; }
@@ -356,6 +376,7 @@ namespace Microsoft.SharePoint
         public string Name { get; }
         public string Email { get; }
         public SPAlertCollection Alerts { get; }
+        internal SPBasePermissions Permissions { get; }
     }
 
     public class SPUserCollection : List<SPUser>
@@ -369,7 +390,11 @@ namespace Microsoft.SharePoint
     public class SPGroup
     {
         public SPUserCollection Users { get; } = new SPUserCollection();
+        internal SPBasePermissions Permissions { get; set; }
     }
+
+    [Flags]
+    public enum SPBasePermissions : ulong { EmptyMask = 0, ViewListItems = 1 }
 
     public enum SPAlertType { Item, List }
 
@@ -395,6 +420,7 @@ namespace Microsoft.SharePoint
         public SPAlertFrequency AlertFrequency { get; set; }
         public SPList List { get; set; }
         public SPListItem Item { get; set; }
+        public SPAlertTemplate AlertTemplate { get; set; }
 
         /// <summary>Saves the alert into its user's alerts.</summary>
         public void Update()
