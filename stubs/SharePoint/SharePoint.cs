@@ -173,7 +173,7 @@ namespace Microsoft.SharePoint
             }
             foreach (XElement group in web.Elements("Group"))
             {
-                SPGroup spGroup = new SPGroup { Permissions = SPUser.ReadPermissions(group) };
+                SPGroup spGroup = new SPGroup();
                 spGroup.Users.AddRange(group.Elements("Member").Select(m => SiteUsers.GetByID((int)m.Attribute("Id"))));
                 Groups.Add(spGroup);
             }
@@ -196,13 +196,10 @@ namespace Microsoft.SharePoint
         public SPUserCollection SiteUsers { get; } = new SPUserCollection();
         public List<SPGroup> Groups { get; } = new List<SPGroup>();
 
-        /// <summary>Whether the user holds all of the mask here: given to the user directly or to a group of the web.</summary>
+        /// <summary>Whether the farm file gives the user all of the mask here, on its own (not through a group).</summary>
         public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
         {
-            SPBasePermissions held = SiteUsers.Where(u => u.LoginName == login).Select(u => u.Permissions)
-                .Concat(Groups.Where(g => g.Users.Any(u => u.LoginName == login)).Select(g => g.Permissions))
-                .Aggregate(SPBasePermissions.EmptyMask, (all, one) => all | one);
-            return (held & permissionMask) == permissionMask;
+            return SiteUsers.Any(u => u.LoginName == login && (u.Permissions & permissionMask) == permissionMask);
         }
 
         public void ApplyTheme(string name)
@@ -361,14 +358,8 @@ namespace Microsoft.SharePoint
             LoginName = (string)user.Attribute("LoginName");
             Name = (string)user.Attribute("Name");
             Email = (string)user.Attribute("Email");
-            Permissions = ReadPermissions(user);
+            Permissions = (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), (string)user.Attribute("Permissions") ?? "EmptyMask");
             Alerts = new SPAlertCollection(this);
-        }
-
-        /// <summary>The permissions that the farm file gives a user or a group on its web.</summary>
-        internal static SPBasePermissions ReadPermissions(XElement principal)
-        {
-            return (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), (string)principal.Attribute("Permissions") ?? "EmptyMask");
         }
 
         public int ID { get; }
@@ -390,7 +381,6 @@ namespace Microsoft.SharePoint
     public class SPGroup
     {
         public SPUserCollection Users { get; } = new SPUserCollection();
-        internal SPBasePermissions Permissions { get; set; }
     }
 
     [Flags]
