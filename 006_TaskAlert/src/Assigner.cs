@@ -91,43 +91,43 @@ namespace TaskAlert
                             bool alertsAlreadyCreated = false;
 
                             // check for existing alerts to avoid duplicates
-                            foreach (SPAlert tempUser in newSpUser.Alerts)
+                            foreach (SPAlert existingAlert in newSpUser.Alerts)
                             {
                                 // In the users Alerts collection, check all of his or her alerts to see
                                 //  if the list's property equals that of the current one we wish to create.
                                 //  or the item equals that currently being looked at, and the event type  
-                                //  equals all and the login name equals the login name of the tempUser 
+                                //  equals all and the login name equals the login name of the existing
                                 //  alert.
 
                                 // is it a list alert?
-                                if (alertTarget == "List" && tempUser.List.ID == List.ID
-                                    && tempUser.User.LoginName == newSpUser.LoginName 
-                                    && tempUser.EventType == SPEventType.All)
+                                if (alertTarget == "List" && existingAlert.List.ID == List.ID
+                                    && existingAlert.User.LoginName == newSpUser.LoginName 
+                                    && existingAlert.EventType == SPEventType.All)
                                 {
                                     alertsAlreadyCreated = true;
 
                                     if (debugMode == "true")
                                     {
-                                        StringBuilder emailMessage = new StringBuilder("Alert already exists for " + newSpUser.Name + ". \n");
-                                        emailMessage.Append("Site: " + currentSite.Title + "\n");
-                                        emailMessage.Append("List: " + tempUser.List.Title + "\n");
-                                        logMessage(emailMessage.ToString(), EventLogEntryType.Information);
+                                        StringBuilder logText = new StringBuilder("Alert already exists for " + newSpUser.Name + ". \n");
+                                        logText.Append("Site: " + currentSite.Title + "\n");
+                                        logText.Append("List: " + existingAlert.List.Title + "\n");
+                                        logMessage(logText.ToString(), EventLogEntryType.Information);
                                     }                            
                                 }
 
                                 // is it an item alert?
-                                if (alertTarget == "Item" && tempUser.Item.ID == Item.ID
-                                    && tempUser.User.LoginName == newSpUser.LoginName
-                                    && tempUser.EventType == SPEventType.All)
+                                if (alertTarget == "Item" && existingAlert.Item.ID == Item.ID
+                                    && existingAlert.User.LoginName == newSpUser.LoginName
+                                    && existingAlert.EventType == SPEventType.All)
                                 {
                                     alertsAlreadyCreated = true;
 
                                     if (debugMode == "true")
                                     {
-                                        StringBuilder emailMessage = new StringBuilder("Alert already exists for " + newSpUser.Name + ". \n");
-                                        emailMessage.Append("Site: " + currentSite.Title + "\n");
-                                        emailMessage.Append("List: " + tempUser.Item.DisplayName + "\n");
-                                        logMessage(emailMessage.ToString(), EventLogEntryType.Information);
+                                        StringBuilder logText = new StringBuilder("Alert already exists for " + newSpUser.Name + ". \n");
+                                        logText.Append("Site: " + currentSite.Title + "\n");
+                                        logText.Append("List: " + existingAlert.Item.DisplayName + "\n");
+                                        logMessage(logText.ToString(), EventLogEntryType.Information);
                                     }
                                 }
                             }
@@ -150,65 +150,65 @@ namespace TaskAlert
                                 if (userHasAccess)
                                 {
                                     // create the new alert in the actual site
-                                    SPAlert newUser = newSpUser.Alerts.Add();
+                                    SPAlert newAlert = newSpUser.Alerts.Add();
                                     
                                     // define the alert template type
                                     SPAlertTemplate newAlertTemplate = new SPAlertTemplate();
                                     newAlertTemplate.Name = "SPAlertTemplateType.Tasks";
-                                    newUser.AlertTemplate = newAlertTemplate;
+                                    newAlert.AlertTemplate = newAlertTemplate;
 
                                     // list or item alert?
                                     if (alertTarget == "List")
                                     {
-                                        newUser.AlertType = SPAlertType.List;
-                                        newUser.List = List;
+                                        newAlert.AlertType = SPAlertType.List;
+                                        newAlert.List = List;
                                     }
 
                                     if (alertTarget == "Item")
                                     {
-                                        newUser.AlertType = SPAlertType.Item;
-                                        newUser.Item = Item;
+                                        newAlert.AlertType = SPAlertType.Item;
+                                        newAlert.Item = Item;
                                     }
 
                                     // Define the various alert event types
                                     if (eventType == "All")
-                                        newUser.EventType = SPEventType.All;
+                                        newAlert.EventType = SPEventType.All;
                                     if (eventType == "Add")
-                                        newUser.EventType = SPEventType.Add;
+                                        newAlert.EventType = SPEventType.Add;
                                     if (eventType == "Modify")
-                                        newUser.EventType = SPEventType.Modify;
+                                        newAlert.EventType = SPEventType.Modify;
                                     if (eventType == "Delete")
-                                        newUser.EventType = SPEventType.Delete;
+                                        newAlert.EventType = SPEventType.Delete;
 
                                     // Define the various alert event frequency times
                                     if (alertFrequency == "Immediate")
-                                        newUser.AlertFrequency = SPAlertFrequency.Immediate;
+                                        newAlert.AlertFrequency = SPAlertFrequency.Immediate;
                                     if (alertFrequency == "Daily")
-                                        newUser.AlertFrequency = SPAlertFrequency.Daily;
+                                        newAlert.AlertFrequency = SPAlertFrequency.Daily;
                                     if (alertFrequency == "Weekly")
-                                        newUser.AlertFrequency = SPAlertFrequency.Weekly;
+                                        newAlert.AlertFrequency = SPAlertFrequency.Weekly;
 
                                     // Apply the properties to the new alert
                                     if (addAlert == "true")
-                                        newUser.Update(true);
+                                        newAlert.Update(true);
                                     else
-                                        newUser.Update();
+                                        newAlert.Update();
 
                                     if (debugMode == "true")
                                     {
-                                        StringBuilder emailMessage = new StringBuilder("New alert assigned to " + newSpUser.Name + ". \n");
-                                        emailMessage.Append("Site: " + currentSite.Title + "\n");
+                                        StringBuilder logText = new StringBuilder("New alert assigned to " + newSpUser.Name + ". \n");
+                                        logText.Append("Site: " + currentSite.Title + "\n");
                                         if (alertTarget == "List")
                                         {
-                                            emailMessage.Append("List: " + List.Title + "\n");
+                                            logText.Append("List: " + List.Title + "\n");
                                         }
                                         if (alertTarget == "Item")
                                         {
-                                            emailMessage.Append("Item: " + Item.DisplayName + "\n");
+                                            logText.Append("Item: " + Item.DisplayName + "\n");
                                         }
-                                        emailMessage.Append("Event Type: " + eventType + "\n");
-                                        emailMessage.Append("Frequency: " + alertFrequency);
-                                        logMessage(emailMessage.ToString(), EventLogEntryType.Information);
+                                        logText.Append("Event Type: " + eventType + "\n");
+                                        logText.Append("Frequency: " + alertFrequency);
+                                        logMessage(logText.ToString(), EventLogEntryType.Information);
                                     }
                                 }
                                 else
@@ -231,29 +231,29 @@ namespace TaskAlert
 
                                     if (debugMode == "true")
                                     {
-                                        StringBuilder emailMessage = new StringBuilder("New task assigned, but the user does not currently have site access. \n");
-                                        emailMessage.Append(newSpUser.Name + ". \n");
-                                        emailMessage.Append("Site: " + currentSite.Title + "\n");
+                                        StringBuilder logText = new StringBuilder("New task assigned, but the user does not currently have site access. \n");
+                                        logText.Append(newSpUser.Name + ". \n");
+                                        logText.Append("Site: " + currentSite.Title + "\n");
                                         if (alertTarget == "List")
                                         {
-                                            emailMessage.Append("List: " + List.Title + "\n");
+                                            logText.Append("List: " + List.Title + "\n");
                                         }
                                         if (alertTarget == "Item")
                                         {
-                                            emailMessage.Append("Item: " + Item.DisplayName + "\n");
+                                            logText.Append("Item: " + Item.DisplayName + "\n");
                                         }
-                                        logMessage(emailMessage.ToString(), EventLogEntryType.Information);
+                                        logMessage(logText.ToString(), EventLogEntryType.Information);
                                     }
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
-                            StringBuilder emailMessage = new StringBuilder(ex.Message + "\n");
-                            emailMessage.Append("Assigned To: " + UserValue + "\n");
-                            emailMessage.Append("Site: " + Site.Title + "\n");
+                            StringBuilder logText = new StringBuilder(ex.Message + "\n");
+                            logText.Append("Assigned To: " + UserValue + "\n");
+                            logText.Append("Site: " + Site.Title + "\n");
                             if (debugMode == "true")
-                                logMessage(emailMessage.ToString(), EventLogEntryType.Error);
+                                logMessage(logText.ToString(), EventLogEntryType.Error);
                         }
                     }     
                 }
