@@ -125,28 +125,28 @@ namespace ManageConfigMods
 
                 }
                 grdMods.Columns.Clear();
-                HyperLinkField field1 = new HyperLinkField();
-                field1.DataTextField = "Name";
-                field1.DataNavigateUrlFormatString = "DisplayConfigMod.aspx?WebApp={0}&Name={1}&Type={2}&Path={3}&Value={4}&Owner={5}&Sequence={6}";
-                field1.DataNavigateUrlFields =  new string[]{"WebApp", "Name", "Type", "Path", "Value", "Owner", "Sequence"};
-                field1.HeaderText = "Name";
-                grdMods.Columns.Add(field1);
+                HyperLinkField nameField = new HyperLinkField();
+                nameField.DataTextField = "Name";
+                nameField.DataNavigateUrlFormatString = "DisplayConfigMod.aspx?WebApp={0}&Name={1}&Type={2}&Path={3}&Value={4}&Owner={5}&Sequence={6}";
+                nameField.DataNavigateUrlFields =  new string[]{"WebApp", "Name", "Type", "Path", "Value", "Owner", "Sequence"};
+                nameField.HeaderText = "Name";
+                grdMods.Columns.Add(nameField);
 
                 
-                BoundField field2 = new BoundField();
-                field2.DataField = "Type";
-                field2.HeaderText = "Type";
-                grdMods.Columns.Add(field2);
+                BoundField typeField = new BoundField();
+                typeField.DataField = "Type";
+                typeField.HeaderText = "Type";
+                grdMods.Columns.Add(typeField);
 
-                BoundField field3 = new BoundField();
-                field3.DataField = "Path";
-                field3.HeaderText = "Path";
-                grdMods.Columns.Add(field3);
+                BoundField pathField = new BoundField();
+                pathField.DataField = "Path";
+                pathField.HeaderText = "Path";
+                grdMods.Columns.Add(pathField);
 
-                BoundField field4 = new BoundField();
-                field4.DataField = "Owner";
-                field4.HeaderText = "Owner";
-                grdMods.Columns.Add(field4);
+                BoundField ownerField = new BoundField();
+                ownerField.DataField = "Owner";
+                ownerField.HeaderText = "Owner";
+                grdMods.Columns.Add(ownerField);
 
                 grdMods.DataSource = table;
                 grdMods.DataBind();
