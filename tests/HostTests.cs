@@ -41,7 +41,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J1_AudienceFeatureAddsAndRemovesTheRuntimeFilter()
+    public void AudienceFeatureAddsAndRemovesTheRuntimeFilter()
     {
         string[] steps = Host("activate:" + Audience, "deactivate:" + Audience);
         Assert.Contains("2 web.config modification(s)", steps[0]);
@@ -52,7 +52,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J2_RuntimeFilterDecidesWhoSeesTheWebPart()
+    public void RuntimeFilterDecidesWhoSeesTheWebPart()
     {
         string[] steps = Host("activate:" + Audience, "show:", "show::alice:Sales", "show:Anonymous", "show:Anonymous:alice:Sales",
             "show:Sales", "show:Sales:alice:Sales", "show:Sales:bob:Managers");
@@ -61,7 +61,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J3_ToolPaneRoundTripsTheTargeting()
+    public void ToolPaneRoundTripsTheTargeting()
     {
         string[] steps = Host("activate:" + Audience, "show:Anonymous", "show:Sales;Managers:bob:Managers", "tick:");
         Assert.Contains("tool pane text 'Anonymous', Anonymous Users Only? True", steps[1]);
@@ -70,7 +70,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J6_ApplicationPagesAppliedOnlyWhenAdministrationIsOnline()
+    public void ApplicationPagesAppliedOnlyWhenAdministrationIsOnline()
     {
         Assert.Contains("local administration Online: application content applied True", Host("activate:" + Pages)[0]);
         string offline = Path.Combine(Path.GetTempPath(), "farm-offline.xml");
@@ -79,7 +79,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J10_PlaceholderMasterSetAndResetWithEventLogEntries()
+    public void PlaceholderMasterSetAndResetWithEventLogEntries()
     {
         string log = Path.Combine(Path.GetTempPath(), "eventlog-" + Guid.NewGuid());
         Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + log);
@@ -92,7 +92,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J12_AssignedUsersGetAnAlertOrAMail()
+    public void AssignedUsersGetAnAlertOrAMail()
     {
         string[] steps = Host("activate:" + Alert, "add-item:Tasks:Plan:1;#Alice;#2;#Bob;#3;#Carol", "update-item:Tasks:3:1;#Alice;#2;#Bob",
             "add-item:Tasks:Ghost:9;#Nobody;#2;#Bob");
@@ -109,7 +109,7 @@ public class HostTests
     }
 
     [Fact]
-    public void J13_ThemeAndAlternateCssAppliedThenReset()
+    public void ThemeAndAlternateCssAppliedThenReset()
     {
         string[] steps = Host("activate:" + Theme, "deactivate:" + Theme);
         Assert.Contains("theme 'Jet', AlternateCssUrl '/_layouts/ThemeChanger/ThemeChanger.css'", steps[0]);

@@ -98,7 +98,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J7_ListsTheSelectedWebApplicationsModifications()
+    public void ListsTheSelectedWebApplicationsModifications()
     {
         AddModification("Listed");
         Page first = Send(Mods);
@@ -111,7 +111,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J8_AddsAModificationOnceThenBackToTheList()
+    public void AddsAModificationOnceThenBackToTheList()
     {
         Page added = AddModification("Mode");
         Assert.EndsWith(Mods, added.Url.AbsolutePath);
@@ -121,7 +121,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J8_AddPageChecksEachField()
+    public void AddPageChecksEachField()
     {
         Assert.Equal("Name is required.", AddModification("Checked", "txtName", "").Message);
         Assert.Equal("Sequence is invald.", AddModification("Checked", "txtSequence", "x").Message);
@@ -131,7 +131,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J9_ShowsAndDeletesAModification()
+    public void ShowsAndDeletesAModification()
     {
         Page list = AddModification("Gone");
         Page details = Send(new Uri(list.Url, list.Find("href=\"(DisplayConfigMod[^\"]*Gone[^\"]*)\"")).ToString());
@@ -161,7 +161,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J4_ShowsTheChosenContentDatabasesSiteCounts()
+    public void ShowsTheChosenContentDatabasesSiteCounts()
     {
         Page second = Pick(Send(CreateSite), 1);
         Assert.Matches("^\\d+/50/40$", Counts(second));
@@ -169,7 +169,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J5_CreatesTheSiteCollectionInTheChosenDatabase()
+    public void CreatesTheSiteCollectionInTheChosenDatabase()
     {
         Page first = Pick(Pick(Send(CreateSite), 1), 0);
         Page second = Pick(first, 1);
@@ -181,7 +181,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J11_PrintsThePickedViewOfTheList()
+    public void PrintsThePickedViewOfTheList()
     {
         Assert.DoesNotContain("Go Back", Send("/_layouts/PrintList.aspx").Html);
         Page missing = Send("/_layouts/PrintList.aspx", referer: "http://127.0.0.1:8181/Lists/Tasks/AllItems.aspx");
@@ -198,7 +198,7 @@ public class SiteTests : IClassFixture<SiteFixture>
     }
 
     [Fact]
-    public void J14_WebPartHidesTheMenusAndItemsTurnedOff()
+    public void WebPartHidesTheMenusAndItemsTurnedOff()
     {
         string html = Send("/Lists/Tasks/AllItems.aspx").Html;
         foreach (string shown in new[] { "New Item", "Upload Document", "Upload Multiple Documents", "Create Column", "List Settings", "Add Questions" })
